@@ -1,0 +1,9 @@
+namespace cynetec.MailObjects
+{
+    /// <summary>
+    /// Has no members, so it holds no state yet.
+    /// </summary>
+    public class Exch365
+    {
+    }
+}
