@@ -33,9 +33,10 @@ namespace cynetec
         private static bool _log = true;
         /// <summary>
         /// Used for the staging write, the import procedure, the cleanup delete and the final
-        /// work-order lookup. GetInspectionTypes opens its own connection with the same string.
+        /// work-order lookup. GetInspectionTypes opens its own connection with the same string. It is
+        /// read from the IMPORT_SQL_CONNECTION environment variable.
         /// </summary>
-        private static string _connection = "Data Source=192.168.0.7;Initial Catalog=Connexion_Pelleno;User ID=mobilepmuser;Password=<db-password>;Encrypt=No;TrustServerCertificate=true;Persist Security Info=True;";
+        private static string _connection = Environment.GetEnvironmentVariable("IMPORT_SQL_CONNECTION");
         /// <summary>
         /// Holds the number of the order parsed most recently. It is shared across all attachments
         /// in a run, so log lines and validation text always show the last number read, not
@@ -67,11 +68,11 @@ namespace cynetec
         /// </summary>
         private static Dictionary<string, string> _keys = new Dictionary<string, string>()
         {
-            {"SecretV", "<client-secret>" },
-            {"SecretID", "<client-secret-id>" },
-            {"ObjectId", "<object-id>" },
-            { "TenentID", "<tenant-id>" },
-            { "AppID", "<app-id>" }
+            {"SecretV", "YOUR_CLIENT_SECRET" },
+            {"SecretID", "YOUR_SECRET_ID" },
+            {"ObjectId", "YOUR_OBJECT_ID" },
+            { "TenentID", "YOUR_TENANT_ID" },
+            { "AppID", "YOUR_APP_ID" }
         };
         /// <summary>
         /// Maps inspection type name to ID. It is rebuilt for each file by GetInspectionTypes and
@@ -298,7 +299,7 @@ namespace cynetec
 
             // CommandTimeout 0 means the query never times out, so a blocked table stalls the
             // whole run here.
-            SqlConnection conn = new SqlConnection("Data Source=192.168.0.7;Initial Catalog=Connexion_Pelleno;User ID=mobilepmuser;Password=<db-password>;Encrypt=No;TrustServerCertificate=true;Persist Security Info=True;");
+            SqlConnection conn = new SqlConnection(_connection);
             conn.Open();
             SqlCommand cmd = conn.CreateCommand();
             cmd.CommandTimeout = 0;
