@@ -28,7 +28,7 @@ CREATE TABLE Results_Pelleno (WorkOrderNumber TEXT, Result TEXT);
 CREATE TABLE Import_Pelleno ({', '.join(c + ' TEXT' for c in COLUMNS)});
 CREATE TABLE Imported_Pelleno ({', '.join(c + ' TEXT' for c in COLUMNS)});
 INSERT INTO InspectionType (ID, Name) VALUES (1, 'PM'), (2, 'DPM'), (3, 'REPAIR');
-INSERT INTO Equipment (ID, SerialNumber, Make, Model) VALUES (7, 'KNOWN-SERIAL-1', 'PELLENC', 'PX100');
+INSERT INTO Equipment (ID, SerialNumber, Make, Model) VALUES (7, 'KNOWN-SERIAL-1', 'HARVEX', 'PX100');
 INSERT INTO ModelTemplate (Model, TemplateID) VALUES ('PX100', 11);
 """
 COLLATION = bytes.fromhex('0904d00034')

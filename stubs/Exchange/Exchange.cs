@@ -14,7 +14,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public enum SortDirection { Ascending, Descending }
 
-    public enum BasePropertySet { IdOnly, FirstClassProperties }
+    public enum BasePropertySet { IdOnly }
 
     public enum ItemTraversal { Shallow }
 
@@ -24,30 +24,30 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public OAuthCredentials(string token) { Token = token; }
 
-        public string Token { get; }
+        internal string Token { get; }
     }
 
     public class ImpersonatedUserId
     {
         public ImpersonatedUserId(ConnectingIdType idType, string id) { Id = id; }
 
-        public string Id { get; }
+        internal string Id { get; }
     }
 
     public class Mailbox
     {
         public Mailbox(string address) { Address = address; }
 
-        public string Address { get; }
+        internal string Address { get; }
     }
 
     public class FolderId
     {
         public FolderId(WellKnownFolderName name, Mailbox mailbox) { Name = name; Mailbox = mailbox; }
 
-        public WellKnownFolderName Name { get; }
+        internal WellKnownFolderName Name { get; }
 
-        public Mailbox Mailbox { get; }
+        internal Mailbox Mailbox { get; }
 
         internal string Path => System.IO.Path.Combine(ExchangeService.Root, Mailbox.Address, Name.ToString());
     }
@@ -119,7 +119,7 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public ItemView(int pageSize) { PageSize = pageSize; }
 
-        public int PageSize { get; }
+        internal int PageSize { get; }
 
         public PropertySet PropertySet { get; set; }
 

@@ -35,7 +35,7 @@ namespace cynetec.Tests
             {
                 ["CustomerName"] = "ORCHARD FARMS LLC", ["CustomerNumber"] = "C100", ["Address"] = "1 FIELD ROAD",
                 ["Address2"] = "BUILDING 2", ["City"] = "FRESNO", ["State"] = "CA", ["ZipCode"] = "93650",
-                ["SegmentNumber"] = "01", ["Make"] = "PELLENC", ["Model"] = "PX100", ["SerialNumber"] = "KNOWN-SERIAL-1",
+                ["SegmentNumber"] = "01", ["Make"] = "HARVEX", ["Model"] = "PX100", ["SerialNumber"] = "KNOWN-SERIAL-1",
                 ["EquipmentNumber"] = "EQ-0042", ["MeterReading"] = "1234", ["CodeAndDescription"] = "2",
                 ["InspectionType"] = "1", ["ServiceTech"] = "1234", ["ScheduledStartDate"] = "2023-01-20 12:00:00",
                 ["SpecialInstructions"] = "CHECK DRIVE BELTS AND GREASE ALL HEADS",
