@@ -3,6 +3,7 @@
 // folder comes from EWS_MAILBOX_ROOT and holds <address>/<well-known folder>/<message id>/, each
 // message folder with message.json (headers, body, read flag) and its attachments under files/.
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace Microsoft.Exchange.WebServices.Data
 {
@@ -193,10 +194,13 @@ namespace Microsoft.Exchange.WebServices.Data
     public class EmailMessage
     {
         private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { WriteIndented = true };
-        private readonly ExchangeService _service;
+        private ExchangeService _service;
         private string _folder;
 
         public EmailMessage(ExchangeService service) { _service = service; }
+
+        [JsonConstructor]
+        internal EmailMessage() { }
 
         public string Subject { get; set; }
 
@@ -212,14 +216,17 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public bool IsRead { get; set; }
 
+        [JsonIgnore]
         public bool HasAttachments => Attachments.Count > 0;
 
+        [JsonIgnore]
         public AttachmentCollection Attachments { get; } = new AttachmentCollection();
 
         internal static EmailMessage Read(ExchangeService service, string folder)
         {
-            StoredMessage stored = JsonSerializer.Deserialize<StoredMessage>(File.ReadAllText(System.IO.Path.Combine(folder, "message.json")));
-            EmailMessage message = new EmailMessage(service) { _folder = folder, Subject = stored.Subject, Body = stored.Body, Sender = stored.Sender, ToRecipients = stored.ToRecipients, CcRecipients = stored.CcRecipients, DateTimeReceived = stored.DateTimeReceived, IsRead = stored.IsRead };
+            EmailMessage message = JsonSerializer.Deserialize<EmailMessage>(File.ReadAllText(System.IO.Path.Combine(folder, "message.json")));
+            message._service = service;
+            message._folder = folder;
             string files = System.IO.Path.Combine(folder, "files");
             if (Directory.Exists(files))
                 foreach (string file in Directory.GetFiles(files).OrderBy(f => f))
@@ -240,8 +247,7 @@ namespace Microsoft.Exchange.WebServices.Data
         /// <summary>Writes the changed fields (the read flag among them) back to the store.</summary>
         public void Update(ConflictResolutionMode mode)
         {
-            StoredMessage stored = new StoredMessage { Subject = Subject, Body = Body, Sender = Sender, ToRecipients = ToRecipients, CcRecipients = CcRecipients, DateTimeReceived = DateTimeReceived, IsRead = IsRead };
-            File.WriteAllText(System.IO.Path.Combine(_folder, "message.json"), JsonSerializer.Serialize(stored, JsonOptions));
+            File.WriteAllText(System.IO.Path.Combine(_folder, "message.json"), JsonSerializer.Serialize(this, JsonOptions));
         }
 
         /// <summary>Delivers a copy to each To and Cc address's Inbox and keeps one in the sender's Sent Items.</summary>
@@ -264,23 +270,5 @@ namespace Microsoft.Exchange.WebServices.Data
             IsRead = isRead;
             Update(ConflictResolutionMode.AlwaysOverwrite);
         }
-    }
-
-    /// <summary>The form of message.json in a message folder.</summary>
-    internal class StoredMessage
-    {
-        public string Subject { get; set; }
-
-        public string Body { get; set; }
-
-        public EmailAddress Sender { get; set; }
-
-        public List<EmailAddress> ToRecipients { get; set; } = new();
-
-        public List<EmailAddress> CcRecipients { get; set; } = new();
-
-        public DateTime DateTimeReceived { get; set; }
-
-        public bool IsRead { get; set; }
     }
 }
