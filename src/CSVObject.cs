@@ -46,7 +46,7 @@ namespace Exchange_ToDo
         public string StoreDescription { get; set; }
         public string InspectionType { get; set; }
 
-        private static PropertyInfo[] Columns => typeof(CSVObject).GetProperties();
+        private static readonly PropertyInfo[] Columns = typeof(CSVObject).GetProperties();
 
         /// <summary>
         /// Trims every field and empties those that hold nothing but a pair of quotes, so a blank
