@@ -44,8 +44,8 @@ namespace cynetec
         /// </summary>
         private static string _workOrderNumber = string.Empty;
         /// <summary>
-        /// SQL info messages pile up here for the whole run and are never cleared. Each file's log
-        /// therefore also repeats the messages from the files processed before it.
+        /// SQL info messages of the current file; they are cleared once written to the log, so each
+        /// file's log holds only its own.
         /// </summary>
         private static List<string> _sqlMessages = new List<string>();
         /// <summary>
@@ -198,19 +198,18 @@ namespace cynetec
                     string emailMessage = "RALRETRA File: {0} Work Order:{1} {2}";
                     if(todo.Success)
                     {
-                        // By this point ReadFile has replaced FileName with the full path. The
-                        // text after the last "/" is the whole value when the path uses
-                        // backslashes.
-                        emailMessage = string.Format(emailMessage, todo.FileName.Substring(todo.FileName.LastIndexOf("/") + 1).Trim(), todo.WorkOrder, "Was Imported Successfully");
+                        // By this point ReadFile has replaced FileName with the full path, so the
+                        // reply names the file alone.
+                        emailMessage = string.Format(emailMessage, Path.GetFileName(todo.FileName).Trim(), todo.WorkOrder, "Was Imported Successfully");
                     }
                     else
                     {
-                        emailMessage = string.Format(emailMessage, todo.FileName.Substring(todo.FileName.LastIndexOf("/") + 1).Trim(), todo.WorkOrder, string.Format("Had Errors while importing: {0}", todo.Validation));
+                        emailMessage = string.Format(emailMessage, Path.GetFileName(todo.FileName).Trim(), todo.WorkOrder, string.Format("Had Errors while importing: {0}", todo.Validation));
                         // FileName is already rooted, and Path.Combine returns the rooted second
                         // argument unchanged. The file attached is the downloaded copy.
                         replyMessage.Attachments.AddFileAttachment(Path.Combine(_exeDir, todo.FileName));
                     }
-                    replyMessage.Subject = todo.FileName.Substring(todo.FileName.LastIndexOf("/") + 1);
+                    replyMessage.Subject = Path.GetFileName(todo.FileName);
                     replyMessage.ToRecipients.Add(new EmailAddress(todo.Sender));
                     replyMessage.CcRecipients.Add(new EmailAddress("supervisor@mail.example"));
                     replyMessage.Body = emailMessage;
@@ -220,15 +219,16 @@ namespace cynetec
                     // FileName.
                     string filename = Path.Combine(_exeDir, todo.FileName);
 
+                    // A file of the same name already in Success or Fail is replaced.
                     if (todo.Success)
                     {
-                        File.Move(filename, Path.Combine(_exeDir,"Success", Path.GetFileName(todo.FileName)));
+                        File.Move(filename, Path.Combine(_exeDir,"Success", Path.GetFileName(todo.FileName)), true);
                     }
                     else
                     {
                         // FileName is the full path that ReadFile stored, so it is used directly
                         // as the move source.
-                        File.Move(todo.FileName, Path.Combine(_exeDir, "Fail", Path.GetFileName(todo.FileName)));
+                        File.Move(todo.FileName, Path.Combine(_exeDir, "Fail", Path.GetFileName(todo.FileName)), true);
                     }
                 }
             }
@@ -299,7 +299,7 @@ namespace cynetec
 
             // CommandTimeout 0 means the query never times out, so a blocked table stalls the
             // whole run here.
-            SqlConnection conn = new SqlConnection(_connection);
+            using SqlConnection conn = new SqlConnection(_connection);
             conn.Open();
             SqlCommand cmd = conn.CreateCommand();
             cmd.CommandTimeout = 0;
@@ -387,9 +387,10 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    // The time is taken from one character before the first colon to the end. When
-                    // hastime is true, the string must contain a colon.
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    // The time is taken from two characters before the first colon to the end, so a
+                    // two-digit hour is kept whole. When hastime is true, the string must contain a
+                    // colon.
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -406,7 +407,7 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -423,7 +424,7 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -440,7 +441,7 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -457,7 +458,7 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -474,7 +475,7 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -491,7 +492,7 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -508,7 +509,7 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -525,7 +526,7 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -542,7 +543,7 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -559,7 +560,7 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -576,7 +577,7 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -593,7 +594,7 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -610,7 +611,7 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -627,7 +628,7 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -644,7 +645,7 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -661,7 +662,7 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -678,7 +679,7 @@ namespace cynetec
                 string time = string.Empty;
                 if (hastime)
                 {
-                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 2);
+                    time = dateString.Substring((dateString.IndexOf(":") - 3) + 1);
                 }
                 else
                 {
@@ -733,9 +734,9 @@ namespace cynetec
 
                 foreach (string line in rawLines.ToArray())
                 {
-                    // Single quotes are doubled here, so every stored value, including part
-                    // numbers and descriptions, carries the doubled quotes.
-                    string cleanLine = line.Trim().Replace("'", "''");
+                    // Single quotes are kept as they are: the staging write passes every value as a
+                    // parameter, and the fixed columns stay in place.
+                    string cleanLine = line.Trim();
 
                     
                     // A page header resets the counter. Page 1 restarts at line 1 to parse the
@@ -763,8 +764,7 @@ namespace cynetec
                             // first "*". A line with no "*" gives a negative length and throws.
                             string createDate = cleanLine.Substring(5, cleanLine.IndexOf("*") - 6);
                             createDate = createDate.Trim();
-                            // This line changes nothing: the result of Replace is thrown away.
-                            createDate.Replace("  ", " ");
+                            createDate = createDate.Replace("  ", " ");
 
                             workOrderImport.CreateDate = DateFormatter(createDate);
                             break;
@@ -811,11 +811,10 @@ namespace cynetec
                             int commaLoc = cleanLine.IndexOf(",");
                             // The city is everything before the comma. The state is the 2
                             // characters two places after it, and the ZIP is 7 characters starting
-                            // five places after it. With no comma, the state and ZIP are read from
-                            // near the start of the line.
+                            // five places after it. With no comma, all three are left empty.
                             customerImport.City = commaLoc == -1 ? "" : cleanLine.Substring(3, commaLoc - 3);
-                            customerImport.State = cleanLine.Substring(cleanLine.IndexOf(",") + 2, 2);
-                            customerImport.Zip = cleanLine.Substring(commaLoc + 5, 7);
+                            customerImport.State = commaLoc == -1 ? "" : cleanLine.Substring(cleanLine.IndexOf(",") + 2, 2);
+                            customerImport.Zip = commaLoc == -1 ? "" : cleanLine.Substring(commaLoc + 5, 7);
                             break;
 
                         case 11:
@@ -1013,9 +1012,9 @@ namespace cynetec
                     obj.Store = string.Format(frmtString, "");
                     obj.TechName = string.Format(frmtString, "");
                     obj.Year = string.Format(frmtString, "");
-                    // "hh" is the 12-hour clock and there is no AM/PM marker, so 14:00 and 02:00
-                    // are written the same way.
-                    obj.ScheduledStartDate = string.Format(frmtString, workOrderImport.ScheduledStartDate.ToString("yyyy-MM-dd hh:mm:ss"));
+                    // "HH" is the 24-hour clock, so 14:00 and 02:00 are told apart without an AM/PM
+                    // marker.
+                    obj.ScheduledStartDate = string.Format(frmtString, workOrderImport.ScheduledStartDate.ToString("yyyy-MM-dd HH:mm:ss"));
                     obj.InspectionType = string.Format(frmtString, workOrderImport.InspectionType.ToString());
 
                     // A record whose SerialNumber is empty after Validate is kept out of the
@@ -1054,7 +1053,7 @@ namespace cynetec
 
                 try
                 {
-                    SqlConnection connection = new SqlConnection(_connection);
+                    using SqlConnection connection = new SqlConnection(_connection);
                     connection.Open();
 
                     // A non-empty response means the staging write failed, and the import
@@ -1075,7 +1074,8 @@ namespace cynetec
                     // is a failure. Info and error messages come through InfoMessage, and with
                     // FireInfoMessageEventOnUserErrors set, user errors arrive as messages instead
                     // of exceptions.
-                    SqlCommand cmd = new SqlCommand("usp_DoImport", new SqlConnection(_connection));
+                    using SqlConnection importConnection = new SqlConnection(_connection);
+                    using SqlCommand cmd = new SqlCommand("usp_DoImport", importConnection);
                     cmd.CommandTimeout = 0;
                     cmd.Parameters.Add("@b", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
                     cmd.Connection.Open();
@@ -1092,7 +1092,8 @@ namespace cynetec
                     connection.Dispose();
 
                     //Delete the results so they don't cache and weird stuff happens
-                    SqlCommand cmd2 = new SqlCommand(string.Format("Delete Results_Pelleno"), new SqlConnection(_connection));
+                    using SqlConnection deleteConnection = new SqlConnection(_connection);
+                    using SqlCommand cmd2 = new SqlCommand(string.Format("Delete Results_Pelleno"), deleteConnection);
                     cmd2.CommandTimeout = 0;
                     cmd2.Connection.Open();
 
@@ -1125,9 +1126,10 @@ namespace cynetec
                 }
                 if (_log)
                 {
-                    // This line is written whenever logging is on, even after a database failure.
-                    WriteToLog(String.Format("Success Date: {0} File Name: {1} Work Order #: {2}{3}",
-                        DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss tt"), fm, _workOrderNumber, "********************************"));
+                    // This line is written only when the database steps above went through.
+                    if (string.IsNullOrEmpty(todo.Validation))
+                        WriteToLog(String.Format("Success Date: {0} File Name: {1} Work Order #: {2}{3}",
+                            DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss tt"), fm, _workOrderNumber, "********************************"));
 
                     if (nullRecords.Count > 0)
                     {
@@ -1147,6 +1149,7 @@ namespace cynetec
                         }
 
                         WriteToLog("*********************End SQL Messages**********************");
+                        _sqlMessages.Clear();
 
                     }
                 }

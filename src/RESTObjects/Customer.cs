@@ -49,13 +49,12 @@ namespace cynetec.RESTObjects
         public int CreateUserID { get; set; }
 
         /// <summary>
-        /// UpdateDate may be null, but the user ID fields are plain int, so a JSON null for them
-        /// fails deserialization.
+        /// UpdateDate and UpdateUserID are both null for a customer that was never updated.
         /// </summary>
         [JsonProperty(PropertyName = "UpdateDate")]
         public DateTime? UpdateDate { get; set; }
 
         [JsonProperty(PropertyName = "UpdateUserID")]
-        public int UpdateUserID { get; set; }
+        public int? UpdateUserID { get; set; }
     }
 }

@@ -49,13 +49,17 @@ namespace cynetec.RESTObjects
         }
 
         /// <summary>
-        /// Returns the raw body; no status check is made, so a failed call can yield an empty or
+        /// Returns the raw body of base/endpoint/key/value/, the parameters added as the
+        /// constructor adds them; no status check is made, so a failed call can yield an empty or
         /// null string.
         /// </summary>
         public string RestGet(string endpoint, Dictionary<string, string> parameters = null)
         {
-            var client = new RestClient(this._baseUrl + "/" + endpoint + "/");
-            var request = new RestRequest(endpoint, Method.Get);
+            string url = this._baseUrl + "/" + endpoint;
+            foreach (var param in parameters ?? new Dictionary<string, string>())
+                url += "/" + param.Key + (string.IsNullOrEmpty(param.Value) ? "" : "/" + param.Value);
+            using var client = new RestClient(url + "/");
+            var request = new RestRequest();
             request.AddHeader("Accept", "application/json");
             request.Method = Method.Get;
             var response = client.Execute(request).Content;
@@ -70,7 +74,7 @@ namespace cynetec.RESTObjects
         public List<T> RestGet<T>(string endpoint)
         {
             RESTResponse<List<T>> response = new RESTResponse<List<T>>();
-            var client = new RestClient(this._baseUrl + "/" + endpoint + "/");
+            using var client = new RestClient(this._baseUrl + "/" + endpoint + "/");
             var request = new RestRequest();
             request.Method = Method.Get;
             request.AddHeader("Accept", "application/json");

@@ -1,3 +1,4 @@
+using cynetec.RESTObjects;
 using Exchange_ToDo;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -33,14 +34,15 @@ namespace cynetec.Tests
                 lines.Select(l => $"{l["PartNumber"]} {l["PartNumberDescription"]} {l["Quantity"]}"));
             var expected = new Dictionary<string, string>
             {
-                ["CustomerName"] = "ORCHARD FARMS LLC", ["CustomerNumber"] = "C100", ["Address"] = "1 FIELD ROAD",
+                ["CustomerName"] = "ORCHARD'S FARMS LLC", ["CustomerNumber"] = "C100", ["Address"] = "1 FIELD ROAD",
                 ["Address2"] = "BUILDING 2", ["City"] = "FRESNO", ["State"] = "CA", ["ZipCode"] = "93650",
                 ["SegmentNumber"] = "01", ["Make"] = "HARVEX", ["Model"] = "PX100", ["SerialNumber"] = "KNOWN-SERIAL-1",
                 ["EquipmentNumber"] = "EQ-0042", ["MeterReading"] = "1234", ["CodeAndDescription"] = "2",
-                ["InspectionType"] = "1", ["ServiceTech"] = "1234", ["ScheduledStartDate"] = "2023-01-20 12:00:00",
+                ["InspectionType"] = "1", ["ServiceTech"] = "1234", ["ScheduledStartDate"] = "2023-01-20 00:00:00",
                 ["SpecialInstructions"] = "CHECK DRIVE BELTS AND GREASE ALL HEADS",
             };
             Assert.All(expected, e => Assert.Equal(e.Value, lines[0][e.Key]));
+            Assert.Equal(new DateTime(2023, 1, 5, 11, 14, 51), DateTime.Parse((string)lines[0]["DateActualStart"]));
             Assert.Single(ImportRun.Query("Select i.ID From WorkOrder w Join Inspection i On i.WorkOrderID = w.ID Where w.Number = @number", number));
             Assert.Empty(ImportRun.Query("Select * From Results_Pelleno Where WorkOrderNumber = @number", number));
         }
@@ -72,6 +74,8 @@ namespace cynetec.Tests
             ImportRun run = new ImportRun();
             var (number, text) = ImportRun.Printout(t => t.Replace(find, replace));
             run.Send("Pelleno Import", number + ".txt", text);
+            Directory.CreateDirectory(Path.Combine(run.WorkDir, "Fail"));
+            File.WriteAllText(Path.Combine(run.WorkDir, "Fail", number + ".txt"), "an earlier file of the same name");
 
             run.Start();
 
@@ -84,6 +88,14 @@ namespace cynetec.Tests
             Assert.Equal(text, File.ReadAllText(Path.Combine(reply, "files", number + ".txt")));
             Assert.Contains(logText, run.Log);
             Assert.Empty(ImportRun.Query("Select i.ID From WorkOrder w Join Inspection i On i.WorkOrderID = w.ID Where w.Number = @number", number));
+        }
+
+        [Fact]
+        public void ServiceListsLoadRawAndWithNeverUpdatedRecords()
+        {
+            Assert.Contains("ORCHARD FARMS", new RESTService().RestGet("customers.svc"));
+            var reply = Deserialize.FromJson<RESTResponse<List<Customer>>>("{\"meta\":{\"success\":true,\"numResults\":1},\"data\":[{\"ID\":2,\"Name\":\"NEW FARM\",\"UpdateDate\":null,\"UpdateUserID\":null}]}");
+            Assert.Equal("NEW FARM", Assert.Single(reply.data).Name);
         }
 
         [Fact]
