@@ -76,6 +76,7 @@ namespace cynetec
             newCust.ZipCode = c.Zip;
             string jsonNewCustObj = Serialize.ToJson(newCust);
             newCust = _rservice.PostRest<Customer>(jsonNewCustObj, "customers.svc");
+            _customers.Add(newCust);
 
             return newCust;
         }
@@ -103,10 +104,12 @@ namespace cynetec
                 mk.Description = eq.Make.Trim();
                 string makeJson = Serialize.ToJson(mk);
                 mk = _rservice.PostRest<Make>(makeJson, "makes.svc");
+                _makes.Add(mk);
             }
             m.Make = mk;
             string jsonNewModelObj = Serialize.ToJson(m);
             m = _rservice.PostRest<Model>(jsonNewModelObj, "models.svc");
+            _models.Add(m);
             return m;
             
         }
@@ -148,7 +151,7 @@ namespace cynetec
             if(cust == null)
                 cust = CreateNewCustomer(c, todo);
             
-            List<Equipment> eq2 = IsNewMachine(eq.SerialNumber);
+            List<Equipment> eq2 = IsNewMachine(eq.SerialNumber).FindAll(x => x.SerialNumber == eq.SerialNumber);
             _newMachine = eq2.Count == 0;
             if(_newMachine)
             {
@@ -160,8 +163,7 @@ namespace cynetec
                     model = _models.Where(x => x.Name.Contains(sModel)).OrderBy(x => x.ID).LastOrDefault();
                     if (model == null)
                         model = CreateNewModel(prod, eq,  todo);
-                    else
-                        newMachine = CreateNewMachine(eq, model, cust,  todo);
+                    newMachine = CreateNewMachine(eq, model, cust,  todo);
                 }
                 else
                 {
@@ -214,7 +216,7 @@ namespace cynetec
 
             if (t == null || t.ID == 0)
             {
-                todo.Validation = todo.Validation + Environment.NewLine + $"Work Order {workOrder.Number} was created but there is no template matching model # {model.Name}";
+                todo.Validation = todo.Validation + Environment.NewLine + $"Work Order {workOrder.Number} was created but there is no template matching model # {model?.Name ?? eq.Model}";
                 todo.Success = false;
             }
             else
@@ -415,18 +417,18 @@ namespace cynetec
                 {
                     Microsoft.Exchange.WebServices.Data.EmailMessage msgToSend =
                    new Microsoft.Exchange.WebServices.Data.EmailMessage(ewsClient);
-                    RALRETRALog.WriteToLog(_logFile, $"Sending Message to: {sendMsg.Sender}\r\nFor Work Order: {sendMsg.WorkOrderNumber}\r\nRALRETRA File: {sendMsg.FileName.Substring(sendMsg.FileName.LastIndexOf("/") + 1).Trim()}");
+                    RALRETRALog.WriteToLog(_logFile, $"Sending Message to: {sendMsg.Sender}\r\nFor Work Order: {sendMsg.WorkOrderNumber}\r\nRALRETRA File: {Path.GetFileName(sendMsg.FileName).Trim()}");
                     string body = "RALRETRA File: {0} Work Order:{1} {2}";
                     if (sendMsg.Success)
-                        body = string.Format(body, sendMsg.FileName.Substring(sendMsg.FileName.LastIndexOf("/") + 1).Trim(), sendMsg.WorkOrderNumber, "Was Imported Successfully");
+                        body = string.Format(body, Path.GetFileName(sendMsg.FileName).Trim(), sendMsg.WorkOrderNumber, "Was Imported Successfully");
                     else
                     {
-                        body = string.Format(body, sendMsg.FileName.Substring(sendMsg.FileName.LastIndexOf("/") + 1).Trim(), sendMsg.WorkOrderNumber, $"Had Errors while importing: {sendMsg.Validation}");
+                        body = string.Format(body, Path.GetFileName(sendMsg.FileName).Trim(), sendMsg.WorkOrderNumber, $"Had Errors while importing: {sendMsg.Validation}");
                         msgToSend.Attachments.AddFileAttachment(Path.Combine(_downloadDir,sendMsg.FileName));
                     }
 
 
-                    string fileNameOnly = sendMsg.FileName.Substring(sendMsg.FileName.LastIndexOf("/") + 1);
+                    string fileNameOnly = Path.GetFileName(sendMsg.FileName);
                     msgToSend.Subject = fileNameOnly;
                     msgToSend.ToRecipients.Add(new EmailAddress(sendMsg.Sender));
                     msgToSend.CcRecipients.Add(new EmailAddress("support@mail.example"));
@@ -434,11 +436,11 @@ namespace cynetec
                     msgToSend.SendAndSaveCopy();
                     string pathToFile = Path.Combine(_downloadDir, sendMsg.FileName);
 
-                    //move it to where it needs to go.
+                    //move it to where it needs to go, replacing a file of the same name.
                     if (sendMsg.Success)
-                        File.Move(pathToFile,Path.Combine(_successDir, fileNameOnly));
+                        File.Move(pathToFile,Path.Combine(_successDir, fileNameOnly), true);
                     else
-                        File.Move(sendMsg.FileName,Path.Combine(_failureDir, fileNameOnly));
+                        File.Move(sendMsg.FileName,Path.Combine(_failureDir, fileNameOnly), true);
                   
 
 
@@ -570,7 +572,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -582,7 +584,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -594,7 +596,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -606,7 +608,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -618,7 +620,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -630,7 +632,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -642,7 +644,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -654,7 +656,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -666,7 +668,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -678,7 +680,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -690,7 +692,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -702,7 +704,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -714,7 +716,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -726,7 +728,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -738,7 +740,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -750,7 +752,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -762,7 +764,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -774,7 +776,7 @@ namespace cynetec
                 dt = d.Substring(0, d.IndexOf("|"));
                 y = d.Substring(d.IndexOf("|") + 1, 4);
                 if (hastime)
-                    t = d.Substring(d.IndexOf(":") - 3 + 2);
+                    t = d.Substring(d.IndexOf(":") - 3 + 1);
                 else
                     t = "00:00:00.000";
                 dOut = DateTime.Parse($"{y}-{m}-{dt} {t}");
@@ -809,7 +811,7 @@ namespace cynetec
                 
                 for (int i = 0; i < lines.Length; i++)
                 {
-                    string line = lines[i].Trim().Replace("'", "''");
+                    string line = lines[i].Trim();
                     if (line.Contains("Page") && line.Substring(78).Trim() != "1")
                         LineNumber = 18; //reset for extra pages
 
@@ -821,7 +823,7 @@ namespace cynetec
                         case 1:
                             string s = line.Substring(5, line.IndexOf("*") - 6);
                             s = s.Trim();
-                            s.Replace("  ", " ");
+                            s = s.Replace("  ", " ");
                             //"DEC 21/21  11:14:51 A.M. "
                             wo.CreateDate = DateFormatter(s);
                             break;
@@ -859,8 +861,8 @@ namespace cynetec
                             int comma = line.IndexOf(",");
                             int length = line.Length-3;
                             cust.City = comma == -1 ? "" : line.Substring(3,comma-3);
-                            cust.State = line.Substring(line.IndexOf(",") + 2, 2);
-                            cust.Zip = line.Substring(comma + 5, 7);
+                            cust.State = comma == -1 ? "" : line.Substring(line.IndexOf(",") + 2, 2);
+                            cust.Zip = comma == -1 ? "" : line.Substring(comma + 5, 7);
 
                             break;
                         case 11:
@@ -1032,7 +1034,7 @@ namespace cynetec
                         co.Store = string.Format(frmtString, "");
                         co.TechName = string.Format(frmtString, "");
                         co.Year = string.Format(frmtString, "");
-                        co.ScheduledStartDate = string.Format(frmtString, wo.ScheduledStartDate.ToString("yyyy-MM-dd hh:mm:ss"));
+                        co.ScheduledStartDate = string.Format(frmtString, wo.ScheduledStartDate.ToString("yyyy-MM-dd HH:mm:ss"));
                         co.InspectionType = string.Format(frmtString, wo.InspectionType.ToString());
                         co.Validate();
                         if (string.IsNullOrEmpty(co.SerialNumber))
@@ -1060,7 +1062,7 @@ namespace cynetec
                     destFile = Path.Combine("Success", file);
                     try
                     {
-                        SqlConnection c = new SqlConnection(_connection);
+                        using SqlConnection c = new SqlConnection(_connection);
 
                         c.Open();
                         string writeResult = CSVObject.WriteToDB(cObjs, c);
@@ -1070,7 +1072,8 @@ namespace cynetec
                         if (!string.IsNullOrEmpty(writeResult))
                 
                         throw new ApplicationException(writeResult);
-                        SqlCommand cmd = new SqlCommand("usp_DoImport", new SqlConnection(_connection));
+                        using SqlConnection importConnection = new SqlConnection(_connection);
+                        using SqlCommand cmd = new SqlCommand("usp_DoImport", importConnection);
                         cmd.CommandTimeout = 00;
                         SqlParameter retval =
                         cmd.Parameters.Add("@b", SqlDbType.Int);
@@ -1089,7 +1092,8 @@ namespace cynetec
                         cmd.Dispose();
                         c.Dispose();
 
-                        SqlCommand cmd2 = new SqlCommand("Delete Results_Pelleno", new SqlConnection(_connection));
+                        using SqlConnection deleteConnection = new SqlConnection(_connection);
+                        using SqlCommand cmd2 = new SqlCommand("Delete Results_Pelleno", deleteConnection);
                         cmd2.CommandTimeout = 00;
                         cmd2.Connection.Open();
                         
@@ -1124,7 +1128,8 @@ namespace cynetec
                     if(_log)
                     {
                         string smsg = $"Success Date: {DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss tt")} File Name: {file} Work Order #: {_workOrderNumber}{"********************************"}";
-                        WriteToLog(smsg);
+                        if (string.IsNullOrEmpty(todo.Validation))
+                            WriteToLog(smsg);
                         if (exceptions.Count > 0)
                         {
                             foreach (CSVObject c in exceptions)
@@ -1140,6 +1145,7 @@ namespace cynetec
                             foreach (string s in _sqlMessages)
                                 WriteToLog(s);
                             WriteToLog("*********************End SQL Messages**********************");
+                            _sqlMessages.Clear();
                         }
                     }
                     using (SqlConnection c = new SqlConnection(_connection))
@@ -1218,7 +1224,7 @@ namespace cynetec
         public static void WriteToLog(string message, string sqlmessage = "")
         {
             
-            string logfile = Path.Combine("Log", "log.log");
+            string logfile = Path.Combine(_logDir, "log.log");
             if (!File.Exists(logfile))
             {
                 CreateLogFile(logfile);

@@ -3,7 +3,7 @@ namespace cynetec.MailObjects
     /// <summary>
     /// Has no members, so it holds no state yet.
     /// </summary>
-    public class Exch365
+    public partial class Exch365
     {
     }
 }

@@ -5,7 +5,7 @@ namespace cynetec.MailObjects
     /// <summary>
     /// Has no members; it adds no mail behaviour of its own.
     /// </summary>
-    public class Exch365
+    public partial class Exch365
     {
     }
 }

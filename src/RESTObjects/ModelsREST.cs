@@ -61,7 +61,7 @@ namespace cynetec.RESTObjects
         public DateTime? UpdateDate { get; set; }
 
         [JsonProperty(PropertyName = "UpdateUserID")]
-        public int UpdateUserID { get; set; }
+        public int? UpdateUserID { get; set; }
 
     }
 
@@ -374,14 +374,13 @@ namespace cynetec.RESTObjects
         public int CreateUserID { get; set; }
 
         /// <summary>
-        /// Unlike the other types, this date is not nullable, so a JSON null here makes
-        /// deserialization fail.
+        /// Null, with UpdateUserID, for a reason that was never updated.
         /// </summary>
         [JsonProperty(PropertyName = "UpdateDate")]
-        public DateTime UpdateDate { get; set; }
+        public DateTime? UpdateDate { get; set; }
 
         [JsonProperty(PropertyName = "UpdateUserID")]
-        public int UpdateUserID { get; set; }
+        public int? UpdateUserID { get; set; }
     }
 
     /// <summary>
@@ -506,16 +505,22 @@ namespace cynetec.RESTObjects
         public RESTService() { }
 
         /// <summary>
-        /// Returns the raw body. The endpoint is appended both to the client URL and to the
-        /// request, so it appears twice in the request path. parameters is not used.
+        /// Returns the raw body. The endpoint is appended once, to the client URL, and each
+        /// parameter follows it as key/value.
         /// </summary>
         public string RestGet(string endpoint, Dictionary<string, string> parameters = null)
         {
 
             string _url = _baseUrl + "/" + endpoint + "/";
+            if (parameters != null) { 
+                foreach (KeyValuePair<string, string> entry in parameters)
+                {
+                    _url += (_url.EndsWith("/") ? "" : "/") + entry.Key + "/" + entry.Value;
+                }
+            }
 
-            RestClient client = new RestClient(_url);
-            RestRequest request = new RestRequest(endpoint);
+            using RestClient client = new RestClient(_url);
+            RestRequest request = new RestRequest();
             request.AddHeader("Accept", "application/json");
             request.Method = Method.Get;
 
@@ -525,8 +530,9 @@ namespace cynetec.RESTObjects
         }
 
         /// <summary>
-        /// Unwraps the envelope and returns only data; single is not used. Parameters are appended
-        /// with no slash between pairs, so {"a":"1","b":"2"} gives ".../ep/a/1b/2".
+        /// Unwraps the envelope and returns only data, or the default when there is no envelope;
+        /// single is not used. Parameters are appended as key/value pairs, so {"a":"1","b":"2"}
+        /// gives ".../ep/a/1/b/2".
         /// </summary>
         public T RestGet<T>(bool single, string endpoint, Dictionary<string, string> parameters = null)
         {            
@@ -535,20 +541,20 @@ namespace cynetec.RESTObjects
             if (parameters != null) { 
                 foreach (KeyValuePair<string, string> entry in parameters)
                 {
-                    _url += entry.Key + "/" + entry.Value;
+                    _url += (_url.EndsWith("/") ? "" : "/") + entry.Key + "/" + entry.Value;
                 }
             }
-            RestClient client = new RestClient(_url);
+            using RestClient client = new RestClient(_url);
             RestRequest request = new RestRequest();
             request.AddHeader("Accept", "application/json");
             request.Method = Method.Get;
 
             RestResponse response = client.Execute(request);
 
-            // An empty or failed reply yields a null envelope, so reading data then throws.
+            // An empty or failed reply yields a null envelope, and then the default is returned.
             retVal = Deserialize.FromJson<RESTResponse<T>>(response.Content);
 
-            return retVal.data;
+            return retVal == null ? default(T) : retVal.data;
 
         }
 
@@ -561,7 +567,7 @@ namespace cynetec.RESTObjects
             RESTResponse<T> retVal = new RESTResponse<T>();
 
             string _url = _baseUrl + "/" + endpoint + "/";
-            RestClient client = new RestClient(_url);
+            using RestClient client = new RestClient(_url);
 
             Console.WriteLine();
             Console.WriteLine();
@@ -594,10 +600,10 @@ namespace cynetec.RESTObjects
             string _url = _baseUrl + "/" + endpoint + "/";
             foreach (KeyValuePair<string, string> entry in parameters)
             {
-                _url += entry.Key + "/" + entry.Value;
+                _url += (_url.EndsWith("/") ? "" : "/") + entry.Key + "/" + entry.Value;
             }
 
-            RestClient client = new RestClient(_url);
+            using RestClient client = new RestClient(_url);
 
             RestRequest request = new RestRequest(_url, Method.Post);
             request.AddBody(json);
@@ -610,8 +616,7 @@ namespace cynetec.RESTObjects
         }
 
         /// <summary>
-        /// Returns a copy of the data list; AddRange throws when data is null, for example when a
-        /// reply holds no data.
+        /// Returns a copy of the data list, empty when the reply holds no envelope or no data.
         /// </summary>
         public List<T> RestGet<T>(string endpoint, Dictionary<string, string> parameters = null)
         {
@@ -621,10 +626,10 @@ namespace cynetec.RESTObjects
             if (parameters != null) { 
                 foreach (KeyValuePair<string, string> entry in parameters)
                 {
-                    _url += entry.Key + "/" + entry.Value;
+                    _url += (_url.EndsWith("/") ? "" : "/") + entry.Key + "/" + entry.Value;
                 }
             }
-            RestClient client = new RestClient(_url);
+            using RestClient client = new RestClient(_url);
             RestRequest request = new RestRequest();
             request.Method = Method.Get;
             request.AddHeader("Accept", "application/json");
@@ -636,7 +641,8 @@ namespace cynetec.RESTObjects
 
             List<T> retFinal = new List<T>();
 
-            retFinal.AddRange(retVal.data);
+            if (retVal != null && retVal.data != null)
+                retFinal.AddRange(retVal.data);
 
             return retFinal;
         }
