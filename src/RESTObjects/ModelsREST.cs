@@ -112,7 +112,7 @@ namespace cynetec.RESTObjects
         public DateTime? UpdateDate { get; set; }
 
         [JsonProperty(PropertyName = "UpdateUserID")]
-        public int? UpateUserID { get; set; }
+        public int? UpdateUserID { get; set; }
 
         [JsonProperty(PropertyName = "Make")]
         public Make Make { get; set; }
@@ -536,7 +536,6 @@ namespace cynetec.RESTObjects
         /// </summary>
         public T RestGet<T>(bool single, string endpoint, Dictionary<string, string> parameters = null)
         {            
-            RESTResponse<T> retVal = new RESTResponse<T>();
             string _url = _baseUrl + "/" + endpoint + "/";
             if (parameters != null) { 
                 foreach (KeyValuePair<string, string> entry in parameters)
@@ -552,7 +551,7 @@ namespace cynetec.RESTObjects
             RestResponse response = client.Execute(request);
 
             // An empty or failed reply yields a null envelope, and then the default is returned.
-            retVal = Deserialize.FromJson<RESTResponse<T>>(response.Content);
+            RESTResponse<T> retVal = Deserialize.FromJson<RESTResponse<T>>(response.Content);
 
             return retVal == null ? default(T) : retVal.data;
 
@@ -564,8 +563,6 @@ namespace cynetec.RESTObjects
         /// </summary>
         public T PostRest<T>(string json, string endpoint)
         {
-            RESTResponse<T> retVal = new RESTResponse<T>();
-
             string _url = _baseUrl + "/" + endpoint + "/";
             using RestClient client = new RestClient(_url);
 
@@ -584,7 +581,7 @@ namespace cynetec.RESTObjects
             Console.WriteLine();
             Console.WriteLine(response.Content);
 
-            retVal = Deserialize.FromJson<RESTResponse<T>>(response.Content);
+            RESTResponse<T> retVal = Deserialize.FromJson<RESTResponse<T>>(response.Content);
 
             return retVal.data;
         }
@@ -595,8 +592,6 @@ namespace cynetec.RESTObjects
         /// </summary>
         public T PostRest<T>(string json, string endpoint,  Dictionary<string, string> parameters)
         {
-            RESTResponse<T> retVal = new RESTResponse<T>();
-
             string _url = _baseUrl + "/" + endpoint + "/";
             foreach (KeyValuePair<string, string> entry in parameters)
             {
@@ -610,7 +605,7 @@ namespace cynetec.RESTObjects
             request.AddHeader("Accept", "application/json");
             RestResponse response = client.Execute(request);
 
-            retVal = Deserialize.FromJson<RESTResponse<T>>(response.Content);
+            RESTResponse<T> retVal = Deserialize.FromJson<RESTResponse<T>>(response.Content);
 
             return retVal.data;
         }
@@ -621,7 +616,6 @@ namespace cynetec.RESTObjects
         public List<T> RestGet<T>(string endpoint, Dictionary<string, string> parameters = null)
         {
 
-            RESTResponse<List<T>> retVal = new RESTResponse<List<T>>();
             string _url = _baseUrl + "/" + endpoint + "/";
             if (parameters != null) { 
                 foreach (KeyValuePair<string, string> entry in parameters)
@@ -633,11 +627,9 @@ namespace cynetec.RESTObjects
             RestRequest request = new RestRequest();
             request.Method = Method.Get;
             request.AddHeader("Accept", "application/json");
-            // Setting Method again has no further effect; Method is already Get.
-            request.Method = Method.Get;
             RestResponse response = client.Execute(request);
 
-            retVal = Deserialize.FromJson<RESTResponse<List<T>>>(response.Content);
+            RESTResponse<List<T>> retVal = Deserialize.FromJson<RESTResponse<List<T>>>(response.Content);
 
             List<T> retFinal = new List<T>();
 

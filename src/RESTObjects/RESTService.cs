@@ -62,9 +62,7 @@ namespace cynetec.RESTObjects
             var request = new RestRequest();
             request.AddHeader("Accept", "application/json");
             request.Method = Method.Get;
-            var response = client.Execute(request).Content;
-
-            return response;
+            return client.Execute(request).Content;
         }
 
         /// <summary>
@@ -73,13 +71,11 @@ namespace cynetec.RESTObjects
         /// </summary>
         public List<T> RestGet<T>(string endpoint)
         {
-            RESTResponse<List<T>> response = new RESTResponse<List<T>>();
             using var client = new RestClient(this._baseUrl + "/" + endpoint + "/");
             var request = new RestRequest();
             request.Method = Method.Get;
             request.AddHeader("Accept", "application/json");
-            request.Method = Method.Get;
-            response = Deserialize.FromJson<RESTResponse<List<T>>>(client.Execute(request).Content);
+            RESTResponse<List<T>> response = Deserialize.FromJson<RESTResponse<List<T>>>(client.Execute(request).Content);
 
             List<T> items = new List<T>();
             items.AddRange(response.data);
