@@ -90,7 +90,7 @@ namespace Exchange_ToDo
                     using (SqlCommand cmd = new SqlCommand($"Insert Into Import_Pelleno ({names}) Values ({values})", connection))
                     {
                         foreach (PropertyInfo column in Columns)
-                            cmd.Parameters.AddWithValue("@" + column.Name, (object)column.GetValue(record) ?? DBNull.Value);
+                            cmd.Parameters.AddWithValue("@" + column.Name, column.GetValue(record) ?? DBNull.Value);
                         cmd.ExecuteNonQuery();
                     }
                 }

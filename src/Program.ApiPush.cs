@@ -123,7 +123,7 @@ namespace cynetec
             equipment.BarcodeID = null;
             equipment.CreateDate = DateTime.Now;
             equipment.UpdateDate = DateTime.Now;
-            equipment.UpateUserID = -1;
+            equipment.UpdateUserID = -1;
             equipment.CreateUserID = -1;
             equipment.Description = eq.SerialNumber;
             equipment.IsActive = true;
@@ -1035,7 +1035,7 @@ namespace cynetec
                         co.TechName = string.Format(frmtString, "");
                         co.Year = string.Format(frmtString, "");
                         co.ScheduledStartDate = string.Format(frmtString, wo.ScheduledStartDate.ToString("yyyy-MM-dd HH:mm:ss"));
-                        co.InspectionType = string.Format(frmtString, wo.InspectionType.ToString());
+                        co.InspectionType = string.Format(frmtString, wo.InspectionType);
                         co.Validate();
                         if (string.IsNullOrEmpty(co.SerialNumber))
                         {
@@ -1074,7 +1074,7 @@ namespace cynetec
                         throw new ApplicationException(writeResult);
                         using SqlConnection importConnection = new SqlConnection(_connection);
                         using SqlCommand cmd = new SqlCommand("usp_DoImport", importConnection);
-                        cmd.CommandTimeout = 00;
+                        cmd.CommandTimeout = 0;
                         SqlParameter retval =
                         cmd.Parameters.Add("@b", SqlDbType.Int);
                         retval.Direction = ParameterDirection.ReturnValue;
@@ -1094,7 +1094,7 @@ namespace cynetec
 
                         using SqlConnection deleteConnection = new SqlConnection(_connection);
                         using SqlCommand cmd2 = new SqlCommand("Delete Results_Pelleno", deleteConnection);
-                        cmd2.CommandTimeout = 00;
+                        cmd2.CommandTimeout = 0;
                         cmd2.Connection.Open();
                         
                         cmd2.CommandType = CommandType.Text;
@@ -1152,7 +1152,7 @@ namespace cynetec
                     {
                         SqlCommand cmd = c.CreateCommand();
                         cmd.Connection.Open();
-                        cmd.CommandTimeout = 00;
+                        cmd.CommandTimeout = 0;
                         cmd.CommandText = "Select MAX(ID) from WorkOrder where Number = @number";
                         cmd.Parameters.AddWithValue("@number", wo.Number ?? string.Empty);
                         cmd.CommandType = CommandType.Text;

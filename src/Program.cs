@@ -1015,7 +1015,7 @@ namespace cynetec
                     // "HH" is the 24-hour clock, so 14:00 and 02:00 are told apart without an AM/PM
                     // marker.
                     obj.ScheduledStartDate = string.Format(frmtString, workOrderImport.ScheduledStartDate.ToString("yyyy-MM-dd HH:mm:ss"));
-                    obj.InspectionType = string.Format(frmtString, workOrderImport.InspectionType.ToString());
+                    obj.InspectionType = string.Format(frmtString, workOrderImport.InspectionType);
 
                     // A record whose SerialNumber is empty after Validate is kept out of the
                     // import and only logged.
@@ -1093,7 +1093,7 @@ namespace cynetec
 
                     //Delete the results so they don't cache and weird stuff happens
                     using SqlConnection deleteConnection = new SqlConnection(_connection);
-                    using SqlCommand cmd2 = new SqlCommand(string.Format("Delete Results_Pelleno"), deleteConnection);
+                    using SqlCommand cmd2 = new SqlCommand("Delete Results_Pelleno", deleteConnection);
                     cmd2.CommandTimeout = 0;
                     cmd2.Connection.Open();
 
