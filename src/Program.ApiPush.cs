@@ -544,14 +544,14 @@ namespace cynetec
         {
             List<string> lines = new List<string>();
             string fileText = string.Empty;
-            using (StreamReader sw = new StreamReader(file))
+            using (StreamReader sr = new StreamReader(file))
             {
                 //take out stuff that is wrong with the file here.
-                fileText = sw.ReadToEnd().Trim();
+                fileText = sr.ReadToEnd().Trim();
                 fileText = fileText.Replace("\r\r\r", "");
                 fileText = fileText.Replace("\r\r", "");
                 fileText = fileText.Replace("\r", "");
-                sw.Close();
+                sr.Close();
                 
             }
 

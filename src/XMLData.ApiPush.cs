@@ -30,9 +30,9 @@ namespace cynetec
         {
             _intervalLookup = new Dictionary<string, int>();
 
-            string cclookup = Path.Combine(Program.ExeDir, "IntervalData.xml");
+            string filename = Path.Combine(Program.ExeDir, "IntervalData.xml");
 
-            XDocument xDoc = XDocument.Load(cclookup);
+            XDocument xDoc = XDocument.Load(filename);
 
             // Every element below the root is taken, nested ones included, so a parent element
             // also becomes an entry.
@@ -58,10 +58,10 @@ namespace cynetec
         public static void BuildCCLookup()
         {
 
-            string cclookup = Path.Combine(Program.ExeDir, "CCAddresses.xml");
+            string filename = Path.Combine(Program.ExeDir, "CCAddresses.xml");
 
             _cclookup = new Dictionary<string, string>();
-            XDocument xDoc = XDocument.Load(cclookup);
+            XDocument xDoc = XDocument.Load(filename);
             IEnumerable<XElement> xm = xDoc.Root.DescendantNodes().OfType<XElement>();
             _cclookup = xm.ToDictionary(n => n.Name.ToString(), n => n.Value);
         }
